@@ -1,3 +1,4 @@
+using IxlaNia;
 using Xamarin.Forms;
 
 public class WebViewPage : ContentPage
