@@ -119,7 +119,7 @@ public class WebViewPage : ContentPage
 
                     <script type='text/javascript'>
                         function retryPage() {
-                            window.history.back();
+                            window.location.replace('" + returnUrl.Replace("'", "%27") + @"');
                             return false;
                         }
                     </script>

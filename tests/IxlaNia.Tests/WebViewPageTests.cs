@@ -56,6 +56,7 @@ public class WebViewPageTests
         Assert.False(_overlay.IsVisible);
         var errorPage = Assert.IsType<HtmlWebViewSource>(_webView.Source);
         Assert.Contains("Can't connect to the server", errorPage.Html);
+        Assert.Contains("window.location.replace('https://app.portal.example')", errorPage.Html);
 
         SendNavigated(WebNavigationResult.Failure);
         Assert.Same(errorPage, _webView.Source);
